@@ -347,7 +347,7 @@ namespace Fendezo.FirstLook
                 JwtToken = jwtToken,
                 StatusCode = result.Response.StatusCode,
                 MergeRequired = document?.MergeRequired ?? false,
-                LinkedPlatforms = document?.LinkedPlatforms ?? Array.Empty<string>(),
+                LinkedPlatforms = (IReadOnlyList<string>)document?.LinkedPlatforms ?? Array.Empty<string>(),
             };
         }
 

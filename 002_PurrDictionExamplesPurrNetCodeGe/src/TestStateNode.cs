@@ -1,0 +1,6 @@
+public class TestStateNode
+{
+    public struct State
+    {
+    }
+}

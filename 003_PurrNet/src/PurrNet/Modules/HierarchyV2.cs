@@ -1,0 +1,12 @@
+namespace PurrNet.Modules
+{
+    public class HierarchyV2
+    {
+        public struct PlayerNid
+        {
+            public PlayerID player;
+            public NetworkIdentity nid;
+            public bool isSpawner;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PurrNet.Modules
+{
+    public class ScenesModule
+    {
+        public enum CleanupStage
+        {
+            None,
+            Unloading,
+            Done
+        }
+    }
+}

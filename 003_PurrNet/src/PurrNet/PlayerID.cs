@@ -1,0 +1,12 @@
+namespace PurrNet
+{
+    public struct PlayerID
+    {
+        public ushort id;
+
+        public PlayerID(ushort id)
+        {
+            this.id = id;
+        }
+    }
+}
