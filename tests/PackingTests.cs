@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.Loader;
 using PurrNet;
 using PurrNet.Modules;
 using PurrNet.Packing;
@@ -72,7 +74,7 @@ namespace Tests
             AssertRoundTrip<float?>(null, 3f);
             AssertRoundTrip<Vector3?>(new Vector3(1, 2, 3), null);
 
-            var counts = new Dictionary<Object, int> { [prefab] = 2, [nid] = 5 };
+            var counts = new Dictionary<UnityEngine.Object, int> { [prefab] = 2, [nid] = 5 };
             var (full, _, _, _) = RoundTrip(null, counts);
             Assert.Equal(counts, full);
 
@@ -179,6 +181,17 @@ namespace Tests
             Packer<int>.Write(new BitPacker(), 1);
             Packer<bool>.Write(new BitPacker(), true);
             Assert.Equal(new[] { -7, 7 }, RegistrationOrder);
+        }
+
+        [Fact]
+        public void AnAssemblyLoadedLaterRegistersItsOwnPackers()
+        {
+            Packer<int>.Write(new BitPacker(), 1);
+            var later = new AssemblyLoadContext("later").LoadFromAssemblyPath(typeof(HitscanShooter).Assembly.Location);
+            var input = later.GetType("HitscanShooter+FireInput");
+            var packer = new BitPacker();
+            typeof(Packer<>).MakeGenericType(input).GetMethod("Write").Invoke(null, new[] { packer, Activator.CreateInstance(input) });
+            Assert.Equal(1, packer.positionInBits);
         }
     }
 }
