@@ -29,7 +29,7 @@ while (client != null && client.IsSessionActive)
     await Task.Delay(10);
 UnityEngine.Object.Destroy(host);
 UnityEngine.Object.Destroy(driver);
-Console.WriteLine($"Session active after quit: {client?.IsSessionActive}; client after Destroy: {FirstLookClient.Instance?.ToString() ?? "none"}");
+Console.WriteLine($"Session active after quit: {client?.IsSessionActive}; client reset by Destroy: {FirstLookClient.Instance == null}");
 
 var packer = new BitPacker();
 Packer<HitscanShooter.FireInput>.Write(packer, new HitscanShooter.FireInput { fire = true });
