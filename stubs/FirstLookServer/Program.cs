@@ -39,7 +39,6 @@ namespace FirstLookServer
         internal readonly List<Game> Games = new List<Game>();
         internal readonly Dictionary<string, Player> Accounts = new Dictionary<string, Player>();
         internal readonly Dictionary<string, Player> Tokens = new Dictionary<string, Player>();
-        internal readonly Dictionary<string, Player> Claims = new Dictionary<string, Player>();
         private int _nextResponseId = 1;
 
         public static ServerState Load(string path)
@@ -279,7 +278,6 @@ namespace FirstLookServer
             Map("POST", "/client/v1/player_claims/create", true, c =>
             {
                 var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
-                state.Claims[code] = c.Player;
                 var url = c.Player.Game.ClientUrl.TrimEnd('/') + "/claim/" + code;
                 using var generator = new QRCodeGenerator();
                 using var qr = generator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
