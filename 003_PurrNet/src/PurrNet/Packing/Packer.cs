@@ -114,23 +114,12 @@ namespace PurrNet.Packing
     /// <summary>Keeps its own delta pair, registered beside DeltaPacker's with the same layout.</summary>
     public static class NativeDeltaPacker<T>
     {
-        private static DeltaWriteFunc<T> _write;
-        private static DeltaReadFunc<T> _read;
+        public static DeltaWriteFunc<T> writer { get; private set; }
 
-        public static void RegisterWriter(DeltaWriteFunc<T> write) => _write = write;
+        public static DeltaReadFunc<T> reader { get; private set; }
 
-        public static void RegisterReader(DeltaReadFunc<T> read) => _read = read;
+        public static void RegisterWriter(DeltaWriteFunc<T> write) => writer = write;
 
-        public static bool WriteFunc(BitPacker packer, T oldValue, T value)
-        {
-            PackerRegistration.EnsureRegistered();
-            return _write(packer, oldValue, value);
-        }
-
-        public static void ReadFunc(BitPacker packer, T oldValue, ref T value)
-        {
-            PackerRegistration.EnsureRegistered();
-            _read(packer, oldValue, ref value);
-        }
+        public static void RegisterReader(DeltaReadFunc<T> read) => reader = read;
     }
 }
