@@ -25,7 +25,7 @@ namespace Tests
 
         private static async Task OfferAllSurveys(FirstLookClient client)
         {
-            foreach (var name in new[] { "level_complete", "level_complete", "level_complete", "boss_defeated", "tutorial_done" })
+            foreach (var name in new[] { "level_complete", "level_complete", "level_complete", "tutorial_done", "boss_defeated" })
                 await client.PostSurveyTriggerEventAsync(name);
         }
 
@@ -69,7 +69,7 @@ namespace Tests
             client.OnNewBrowserSurveyAvailable += browser.Add;
             client.OnNoSurveyAvailable += none.Add;
 
-            await client.PostSurveyTriggerEventAsync("level_complete");
+            await client.PostSurveyTriggerEventAsync("Level_Complete");
             await client.PostSurveyTriggerEventAsync("level_complete");
             Assert.Equal(new[] { FirstLookSurveyChannel.Triggered, FirstLookSurveyChannel.Triggered }, none);
             Assert.True(await client.PostSurveyTriggerEventAsync("LEVEL_COMPLETE"));
@@ -88,15 +88,15 @@ namespace Tests
         public async Task TriggeredSurveysListOfferedOnesForTheClient()
         {
             var client = await SignedInWithSession();
-            var native = new List<FirstLookSurveyData>();
-            client.OnNewNativeSurveyAvailable += native.Add;
+            var browser = new List<string>();
+            client.OnNewBrowserSurveyAvailable += browser.Add;
             await OfferAllSurveys(client);
-            native.Clear();
+            browser.Clear();
 
-            Assert.Equal(new[] { 101, 102 }, (await client.GetTriggeredSurveysAsync()).Select(s => s.Survey.Id));
-            Assert.Equal(new[] { 101 }, (await client.GetTriggeredSurveysAsync(1)).Select(s => s.Survey.Id));
+            Assert.Equal(new[] { 102, 101 }, (await client.GetTriggeredSurveysAsync()).Select(s => s.Survey.Id));
+            Assert.Equal(new[] { 102 }, (await client.GetTriggeredSurveysAsync(1)).Select(s => s.Survey.Id));
             Assert.True(await client.GetLatestTriggeredSurveyAsync());
-            Assert.Equal(101, native.Single().Survey.Id);
+            Assert.Equal("3f6c2a10-0b1e-4c1a-9a51-102000000102", browser.Single());
         }
 
         [Fact]
@@ -134,12 +134,22 @@ namespace Tests
             Assert.False(await client.SubmitSurveyPageAsync(101, "page-1", new Dictionary<string, FirstLookSurveyResultAnswer> { ["q-enjoying"] = new FirstLookSurveyResultAnswer() }));
             Assert.Equal(1, failed);
 
-            Assert.True(await client.SubmitSurveyPageAsync(101, "page-1", new Dictionary<string, FirstLookSurveyResultAnswer> { ["q-enjoying"] = new FirstLookSurveyResultAnswer { AnswerInt = 1 } }));
+            var firstPage = new Dictionary<string, FirstLookSurveyResultAnswer> { ["q-enjoying"] = new FirstLookSurveyResultAnswer { AnswerInt = 1 } };
+            Assert.True(await client.SubmitSurveyPageAsync(101, "page-1", firstPage));
             Assert.Equal("page-2", next.Id);
             Assert.True(await client.SubmitSurveyPageAsync(101, "page-2", new Dictionary<string, FirstLookSurveyResultAnswer>()));
             Assert.Equal(1, submitted);
             Assert.Null(client.ActiveSurveyId);
             Assert.Equal(new[] { 102 }, (await client.GetTriggeredSurveysAsync()).Select(s => s.Survey.Id));
+
+            DestroyDriver();
+            var finishedFirst = await SignedInWithSession();
+            var none = new List<FirstLookSurveyChannel>();
+            finishedFirst.OnNoSurveyAvailable += none.Add;
+            Assert.True(await finishedFirst.SubmitSurveyPageAsync(101, "page-1", firstPage));
+            Assert.True(await finishedFirst.SubmitSurveyPageAsync(101, "page-2", new Dictionary<string, FirstLookSurveyResultAnswer>()));
+            for (var i = 0; i < 3; i++) Assert.True(await finishedFirst.PostSurveyTriggerEventAsync("level_complete"));
+            Assert.Equal(3, none.Count);
         }
 
         [Fact]

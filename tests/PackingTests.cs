@@ -49,7 +49,7 @@ namespace Tests
         {
             AssertRoundTrip(new HitscanShooter.FireInput(), new HitscanShooter.FireInput { fire = true });
             AssertRoundTrip(new HitscanShooter.HitscanState { cooldown = 0.5f }, new HitscanShooter.HitscanState { cooldown = 0.25f });
-            AssertRoundTrip(new ProjectileShooter.ShooterInput { shoot = true }, new ProjectileShooter.ShooterInput());
+            AssertRoundTrip(new ProjectileShooter.ShooterInput(), new ProjectileShooter.ShooterInput { shoot = true });
             AssertRoundTrip(new ProjectileShooter.ShooterState(), new ProjectileShooter.ShooterState { cooldown = 2f });
             var (_, _, fullBits, deltaBits) = RoundTrip(new TestStateNode.State(), new TestStateNode.State());
             Assert.Equal(0, fullBits);
@@ -72,7 +72,7 @@ namespace Tests
             AssertRoundTrip(new GlobalOwnershipModule.PendingOwnershipChanges(),
                 new GlobalOwnershipModule.PendingOwnershipChanges { scene = new SceneID(4), change = new OwnershipInfo { owner = new PlayerID(5) }, timeAdded = 9.5f });
             AssertRoundTrip<float?>(null, 3f);
-            AssertRoundTrip<Vector3?>(new Vector3(1, 2, 3), null);
+            AssertRoundTrip<Vector3?>(null, new Vector3(1, 2, 3));
 
             var counts = new Dictionary<UnityEngine.Object, int> { [prefab] = 2, [nid] = 5 };
             var (full, _, _, _) = RoundTrip(null, counts);

@@ -222,16 +222,16 @@ namespace FirstLookServer
 
             Map("POST", "/client/v1/surveys/events", true, c =>
             {
-                var counts = new Dictionary<string, int>();
+                var counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
                 foreach (var item in c.Body["event_data"] as JsonArray ?? new JsonArray())
                     if (item is JsonObject e && e["name"] != null) counts[e["name"].ToString()] = Int(e["value"]);
                 var player = c.Player;
                 var survey = player.Game.Surveys.FirstOrDefault(s => s.Trigger != null
                     && counts.TryGetValue(s.Trigger.Event ?? "", out var count) && count >= s.Trigger.Count
-                    && !player.Offered.Any(o => o.Survey == s));
+                    && !player.Offered.Any(o => o.Survey == s) && player.Progress.GetValueOrDefault(s.Id)?.Finished != true);
                 if (survey == null) return NullBody();
                 var progress = state.ProgressOf(player, survey);
-                player.Offered.Add(progress);
+                player.Offered.Insert(0, progress);
                 return Results.Json(PageResponse(player.Game, survey, progress.PageIndex, progress.ResponseId), Json);
             });
 
