@@ -92,6 +92,18 @@ namespace Tests
             Assert.False(await client.EndSessionAsync());
         }
 
+        [Fact]
+        public async Task ACancelledSessionStartLeavesNoSessionBehind()
+        {
+            var client = Start(transport: new FakeTransport(request => request.Url.EndsWith("/client/v0/analytics")
+                ? throw new System.OperationCanceledException()
+                : new FirstLookHttpResponse { StatusCode = 200, Body = "{\"jwt_token\":\"token\"}" }));
+            Assert.True((await client.AuthenticateAsync(Fendezo.FirstLook.Models.FirstLookAuthRequest.Anonymous())).Success);
+
+            await Assert.ThrowsAnyAsync<System.OperationCanceledException>(() => client.StartSessionAsync());
+            Assert.False(client.IsSessionActive);
+        }
+
         private async Task<FirstLookClient> SignedInWithSession(FirstLookSettings settings = null)
         {
             var client = Start(settings);

@@ -138,7 +138,7 @@ namespace Fendezo.FirstLook
                 return true;
             }
 
-            var sessionStarted = await _client.StartSessionAsync(_cancellation.Token);
+            var sessionStarted = await _client.StartSessionAsync(_cancellation?.Token ?? throw new OperationCanceledException());
             if (!sessionStarted)
             {
                 Debug.LogWarning("[FirstLookAutoLifecycle] StartSessionAsync returned false.");

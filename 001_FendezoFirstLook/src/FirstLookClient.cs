@@ -112,7 +112,20 @@ namespace Fendezo.FirstLook
             _state.SessionId = Guid.NewGuid().ToString();
             _state.IsSessionActive = true;
 
-            var sessionResult = await SubmitSessionEventAsync("session_start", cancellationToken);
+            bool sessionResult;
+            try
+            {
+                sessionResult = await SubmitSessionEventAsync("session_start", cancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+                // A cancelled start is rolled back the same way before the exception reaches the
+                // caller.
+                _state.IsSessionActive = false;
+                _state.SessionId = null;
+                throw;
+            }
+
             if (!sessionResult)
             {
                 // Rolls back so that a failed start leaves no active session behind.
@@ -152,10 +165,11 @@ namespace Fendezo.FirstLook
                 var endingSessionId = _state.SessionId;
                 var sessionResult = await SubmitSessionEventAsync("session_end", cancellationToken);
 
-                // The session is cleared even if session_end was not delivered or queued, so
-                // StartSessionAsync can begin a new one.
+                // The session and its open durations are cleared even if session_end was not
+                // delivered or queued, so StartSessionAsync can begin a new one.
                 _state.IsSessionActive = false;
                 _state.SessionId = null;
+                _state.ActiveDurations.Clear();
 
                 if (sessionResult)
                 {

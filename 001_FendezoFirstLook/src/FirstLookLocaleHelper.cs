@@ -143,6 +143,7 @@ namespace Fendezo.FirstLook
                 SystemLanguage.Greek => FirstLookLocale.EL,
                 SystemLanguage.Finnish => FirstLookLocale.FI,
                 SystemLanguage.Hungarian => FirstLookLocale.HU,
+                SystemLanguage.Lithuanian => FirstLookLocale.LT,
                 SystemLanguage.Dutch => FirstLookLocale.NL,
                 SystemLanguage.Norwegian => FirstLookLocale.NO,
                 SystemLanguage.Romanian => FirstLookLocale.RO,

@@ -239,6 +239,7 @@ namespace UnityEngine
         Italian,
         Japanese,
         Korean,
+        Lithuanian,
         Norwegian,
         Polish,
         Portuguese,
