@@ -24,11 +24,11 @@ namespace PurrDiction.Examples.PurrNet.CodeGen.Serializers
             // Reserve one flag bit and set it before writing the field, so the reader knows
             // whether field data follows.
             int flagPos = stream.AdvanceOneBitAndSet();
-            bool fireIsSame = global::PurrNet.Packing.DeltaPacker<bool>.WriteFunc(stream, oldValue.fire, value.fire);
+            bool fireChanged = global::PurrNet.Packing.DeltaPacker<bool>.WriteFunc(stream, oldValue.fire, value.fire);
             // When the field matches the old value, clear the reserved flag and rewind past the
             // field bits, leaving a single cleared bit; the return value then reports that nothing
             // changed.
-            if (!fireIsSame)
+            if (!fireChanged)
             {
                 stream.ResetFlagAtAndMovePosition(flagPos);
                 return false;

@@ -24,10 +24,10 @@ namespace PurrDiction.Examples.PurrNet.CodeGen.Serializers
             // The flag bit goes in first and is cleared later if shoot has not changed, so an
             // unchanged input costs exactly one bit.
             int flagPos = stream.AdvanceOneBitAndSet();
-            bool shootIsSame = global::PurrNet.Packing.DeltaPacker<bool>.WriteFunc(stream, oldValue.shoot, value.shoot);
+            bool shootChanged = global::PurrNet.Packing.DeltaPacker<bool>.WriteFunc(stream, oldValue.shoot, value.shoot);
             // Unchanged input: clear the flag, move the position back to just after it, and report
             // that nothing changed.
-            if (!shootIsSame)
+            if (!shootChanged)
             {
                 stream.ResetFlagAtAndMovePosition(flagPos);
                 return false;
