@@ -531,7 +531,7 @@ namespace Fendezo.FirstLook
                 // name gives null instead of an error.
                 return Enum.TryParse<FirstLookClientErrorCode>(token.Value<string>(), out var code)
                     ? code
-                    : (FirstLookClientErrorCode?)null;
+                    : null;
             }
             catch (JsonException)
             {
